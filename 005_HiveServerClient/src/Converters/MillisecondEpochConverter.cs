@@ -1,0 +1,31 @@
+using System;
+using Newtonsoft.Json;
+
+namespace HiveServer.Client.Converters
+{
+    /// <summary>
+    /// Reads and writes a DateTime as the number of milliseconds since the Unix epoch (UTC).
+    /// </summary>
+    public class MillisecondEpochConverter : JsonConverter<DateTime>
+    {
+        public override void WriteJson(JsonWriter writer, DateTime value, JsonSerializer serializer)
+        {
+            writer.WriteRawValue(ToUnixTimeString(value));
+        }
+
+        public override DateTime ReadJson(JsonReader reader, Type objectType, DateTime existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            if (reader.Value == null)
+            {
+                return default;
+            }
+
+            return DateTimeOffset.FromUnixTimeMilliseconds(Convert.ToInt64(reader.Value)).UtcDateTime;
+        }
+
+        public static string ToUnixTimeString(DateTime value)
+        {
+            return new DateTimeOffset(value.ToUniversalTime()).ToUnixTimeMilliseconds().ToString();
+        }
+    }
+}
