@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 namespace HiveServer.Client.Converters
 {
     /// <summary>
-    /// Reads and writes a DateTime as the number of milliseconds since the Unix epoch (UTC).
+    /// Reads and writes a DateTime as milliseconds since the Unix epoch; reads give local time, so a written local date reads back unchanged.
     /// </summary>
     public class MillisecondEpochConverter : JsonConverter<DateTime>
     {
