@@ -1,0 +1,56 @@
+// Stand-in for the SkiaSharp.Views.Forms package: a canvas view that paints into a raster SKSurface of its size.
+using System;
+using Xamarin.Forms;
+
+namespace SkiaSharp.Views.Forms
+{
+    public class SKCanvasView : View
+    {
+        public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
+
+        public void InvalidateSurface()
+        {
+            var info = new SKImageInfo((int)Width, (int)Height);
+            if (info.Width <= 0 || info.Height <= 0)
+                return;
+            using (var surface = SKSurface.Create(info))
+                PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height);
+            InvalidateSurface();
+        }
+    }
+
+    public class SKPaintSurfaceEventArgs : EventArgs
+    {
+        public SKPaintSurfaceEventArgs(SKSurface surface, SKImageInfo info)
+        {
+            Surface = surface;
+            Info = info;
+        }
+
+        public SKSurface Surface { get; }
+        public SKImageInfo Info { get; }
+    }
+
+    public class SKPaintGLSurfaceEventArgs : EventArgs
+    {
+        public SKPaintGLSurfaceEventArgs(SKSurface surface, GRBackendRenderTarget renderTarget)
+        {
+            Surface = surface;
+            BackendRenderTarget = renderTarget;
+        }
+
+        public SKSurface Surface { get; }
+        public GRBackendRenderTarget BackendRenderTarget { get; }
+    }
+
+    public static class Extensions
+    {
+        public static SKColor ToSKColor(this Color color) =>
+            new SKColor((byte)(color.R * 255), (byte)(color.G * 255), (byte)(color.B * 255), (byte)(color.A * 255));
+    }
+}
