@@ -13,7 +13,7 @@ namespace HiveServer.Client
     public class ServerClient
     {
         private readonly HttpClient _httpClient;
-        private readonly Uri _serverUri = new Uri("https://main.apiary-server.example/");
+        private readonly Uri _serverUri = new Uri(Environment.GetEnvironmentVariable("HIVE_SERVER_URL") ?? "https://main.apiary-server.example/");
 
         public ServerClient(string apiKey, bool allowSsl)
         {

@@ -20,7 +20,7 @@ namespace HiveServer.Client.Converters
                 return default;
             }
 
-            return DateTimeOffset.FromUnixTimeMilliseconds(Convert.ToInt64(reader.Value)).UtcDateTime;
+            return DateTimeOffset.FromUnixTimeMilliseconds(Convert.ToInt64(reader.Value)).LocalDateTime;
         }
 
         public static string ToUnixTimeString(DateTime value)
