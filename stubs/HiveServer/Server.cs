@@ -63,7 +63,7 @@ namespace HiveServer
                     lock (a)
                     {
                         if (kind.Parent != null && !(parent is long p && a.Items.TryGetValue(p, out var owner) && owner.Kind == kind.Parent)) return Results.NotFound();
-                        a.Items[System.Threading.Interlocked.Increment(ref _lastId)] = new Item(name, parent ?? 0, Fill(new JsonObject(), kind.Dto, form));
+                        a.Items[System.Threading.Interlocked.Increment(ref _lastId)] = new Item(name, kind.Parent == null ? 0 : parent.Value, Fill(new JsonObject(), kind.Dto, form));
                     }
                     return Results.Ok();
                 });
