@@ -74,24 +74,40 @@ namespace Xamarin.Forms.Platform.Android
                     LoadReferences(Assembly.Load(name));
         }
 
-        // Shows a page as the screen does: lays it out at screen size and sends it appearing.
+        // Shows a page as the screen does: gives its elements (and those added later) a native side, lays it out at screen
+        // size and sends it appearing; in a Shell, the page of the current item is made and shown after each navigation.
         internal static void Show(Page page)
         {
             if (page == null) return;
-            page.Layout(new Rectangle(Point.Zero, Screen));
+            page.DescendantAdded += (_, e) => Enable(e.Element);
+            Enable(page);
             page.SendAppearing();
-            if (page is Shell shell && shell.CurrentPage != null) shell.CurrentPage.Layout(new Rectangle(Point.Zero, Screen));
+            if (page is Shell shell)
+            {
+                ShowCurrent(shell);
+                shell.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(Shell.CurrentState)) ShowCurrent(shell); };
+            }
         }
 
-        internal static void Watch(Application app)
+        static void ShowCurrent(Shell shell)
         {
-            app.PropertyChanged += (s, e) =>
-            {
-                if (e.PropertyName != nameof(Application.MainPage)) return;
-                Show(app.MainPage);
-                if (app.MainPage is Shell shell) shell.Navigated += (_, __) => Show(shell.CurrentPage);
-            };
+            var page = shell.CurrentPage ?? (shell.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
+            if (page == null) return;
+            Enable(page);
+            page.SendAppearing();
         }
+
+        static void Enable(Element element)
+        {
+            foreach (var visual in ((IElementController)element).Descendants().Concat(new[] { element }).OfType<VisualElement>())
+                visual.IsPlatformEnabled = true;
+            if (element is Page page) page.Layout(new Rectangle(Point.Zero, Screen));
+        }
+
+        internal static void Watch(Application app) => app.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(Application.MainPage)) Show(app.MainPage);
+        };
 
         class PlatformServices : IPlatformServices
         {
