@@ -95,48 +95,28 @@ namespace Xamarin.Essentials
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "HiveMonitoring", "preferences.txt");
         private static readonly object Lock = new object();
 
-        public static string Get(string key, string defaultValue) => Read(key) ?? defaultValue;
-        public static int Get(string key, int defaultValue) => Get(key, defaultValue, int.Parse);
-        public static long Get(string key, long defaultValue) => Get(key, defaultValue, long.Parse);
-        public static bool Get(string key, bool defaultValue) => Get(key, defaultValue, bool.Parse);
-        public static double Get(string key, double defaultValue) => Get(key, defaultValue, s => double.Parse(s, CultureInfo.InvariantCulture));
-
-        public static void Set(string key, string value) => Write(key, value);
-        public static void Set(string key, int value) => Write(key, value.ToString(CultureInfo.InvariantCulture));
-        public static void Set(string key, long value) => Write(key, value.ToString(CultureInfo.InvariantCulture));
-        public static void Set(string key, bool value) => Write(key, value.ToString());
-        public static void Set(string key, double value) => Write(key, value.ToString("R", CultureInfo.InvariantCulture));
-
-        private static T Get<T>(string key, T defaultValue, Func<string, T> parse)
-        {
-            var value = Read(key);
-            return value == null ? defaultValue : parse(value);
-        }
-
-        private static string Read(string key)
+        public static int Get(string key, int defaultValue)
         {
             lock (Lock)
             {
-                return Load().TryGetValue(key, out var value) ? value : null;
+                return Load().TryGetValue(key, out var value) ? value : defaultValue;
             }
         }
 
-        // A null value removes the key, as on the device.
-        private static void Write(string key, string value)
+        public static void Set(string key, int value)
         {
             lock (Lock)
             {
                 var all = Load();
-                if (value == null) all.Remove(key);
-                else all[key] = value;
+                all[key] = value;
                 Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                File.WriteAllLines(FilePath, all.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
+                File.WriteAllLines(FilePath, all.Select(p => Uri.EscapeDataString(p.Key) + "=" + p.Value));
             }
         }
 
-        private static Dictionary<string, string> Load() => !File.Exists(FilePath)
-            ? new Dictionary<string, string>()
+        private static Dictionary<string, int> Load() => !File.Exists(FilePath)
+            ? new Dictionary<string, int>()
             : File.ReadAllLines(FilePath).Select(l => l.Split('='))
-                .ToDictionary(p => Uri.UnescapeDataString(p[0]), p => Uri.UnescapeDataString(p[1]));
+                .ToDictionary(p => Uri.UnescapeDataString(p[0]), p => int.Parse(p[1], CultureInfo.InvariantCulture));
     }
 }
