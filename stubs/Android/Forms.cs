@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android (and Xamarin.Essentials' Android Platform.Init): the Android platform's part
 // of Xamarin.Forms, run off-device on a 360x640 phone screen.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
