@@ -120,13 +120,13 @@ namespace HiveMonitoring.Services
                 from = point.Key;
                 if (from < toNextDay)
                 {
-                    if (point.Value.AttributeValues.TryGetValue(GraphAttribute.Humidity, out var humidty))
+                    if (point.Value.AttributeValues.TryGetValue(GraphAttribute.HumidityOut, out var humidty))
                     {
                         float humidityFloat = (float)humidty;
                         leHumidity.Add(humidityFloat);
                     }
 
-                    if (point.Value.AttributeValues.TryGetValue(GraphAttribute.RealTemperature, out var temperature))
+                    if (point.Value.AttributeValues.TryGetValue(GraphAttribute.TemperatureOut, out var temperature))
                     {
                         float temperatureFloat = (float)temperature;
                         leTemp.Add(temperatureFloat);

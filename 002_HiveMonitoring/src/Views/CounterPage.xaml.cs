@@ -117,7 +117,7 @@ namespace HiveMonitoring.Views
             foreach (var hive in GraphCounter.PlotData.Data)
             {
                 // process IN counts
-                if (hive.Values.TryGetValue(HiveServer.Client.Enums.GraphAttribute.InCounts, out var inCounts))
+                if (hive.Values.TryGetValue(HiveServer.Client.Enums.GraphAttribute.CountsInAll, out var inCounts))
                 {
                     // Leaves the rest of this hive's entry, including its OUT counts, unprocessed
                     // when its IN value is null.
@@ -135,7 +135,7 @@ namespace HiveMonitoring.Views
                 }
 
                 // process OUT counts
-                if (hive.Values.TryGetValue(HiveServer.Client.Enums.GraphAttribute.OutCounts, out var outCounts) &&
+                if (hive.Values.TryGetValue(HiveServer.Client.Enums.GraphAttribute.CountsOutAll, out var outCounts) &&
                     outCounts != null)
                 {
                     int[] outCountsTyped = (int[])outCounts;

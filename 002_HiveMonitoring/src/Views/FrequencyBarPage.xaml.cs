@@ -18,7 +18,7 @@ namespace HiveMonitoring.Views
     {
         private static readonly GraphAttribute[] Attributes = new[]
         {
-            GraphAttribute.FREQUENCY_INTERVAL,GraphAttribute.FREQUENCY_VALUE
+            GraphAttribute.FFT,GraphAttribute.Amplitude
         };
 
         private readonly GraphDataStorageService _graphStorageService = GraphDataStorageService.Instance;
@@ -85,14 +85,14 @@ namespace HiveMonitoring.Views
 
             // The first sample that has interval counts sets how many bars there are; later
             // samples are read at those indices.
-            var valueObj = plotData.Data?.FirstOrDefault(value => value.Values[GraphAttribute.FREQUENCY_INTERVAL] != null);
+            var valueObj = plotData.Data?.FirstOrDefault(value => value.Values[GraphAttribute.FFT] != null);
 
             // If there is no usable sample, no bars are returned, and so no division by a zero
             // count occurs.
             if (!(valueObj != null && !valueObj.Equals(PlotValue.Empty)))
                 return new IPlotBar[] {};
 
-            var length = ((int[]) valueObj.Value.Values[GraphAttribute.FREQUENCY_INTERVAL]).Length;
+            var length = ((int[]) valueObj.Value.Values[GraphAttribute.FFT]).Length;
 
             var sumBars = new List<float>(new float[length]);
 
@@ -102,10 +102,10 @@ namespace HiveMonitoring.Views
 
             // Only samples that have both a value and counts add to the sum and the count.
             foreach (var data in plotData.Data)
-                if (data.Values[GraphAttribute.FREQUENCY_VALUE] != null && data.Values[GraphAttribute.FREQUENCY_INTERVAL] != null)
+                if (data.Values[GraphAttribute.Amplitude] != null && data.Values[GraphAttribute.FFT] != null)
                 {
-                    var avrg = (float) data.Values[GraphAttribute.FREQUENCY_VALUE];
-                    var bars = (int[]) data.Values[GraphAttribute.FREQUENCY_INTERVAL];
+                    var avrg = (float) data.Values[GraphAttribute.Amplitude];
+                    var bars = (int[]) data.Values[GraphAttribute.FFT];
 
                     cnt++;
 

@@ -1,0 +1,4 @@
+namespace HiveMonitoring.Controls
+{
+    public delegate void IntervalChangedEventHandler(object sender, IntervalChangedEventArgs e);
+}

@@ -1,0 +1,11 @@
+namespace HiveMonitoring.Enums
+{
+    public enum GraphInterval
+    {
+        Day,
+        Week,
+        Month,
+        Year,
+        FiveYears
+    }
+}

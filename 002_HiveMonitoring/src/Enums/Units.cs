@@ -1,0 +1,14 @@
+namespace HiveMonitoring.Enums
+{
+    public enum WeightUnit
+    {
+        Kilogram,
+        Pound
+    }
+
+    public enum TemperatureUnit
+    {
+        Celsius,
+        Fahrenheit
+    }
+}

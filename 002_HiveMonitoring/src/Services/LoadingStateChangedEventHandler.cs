@@ -1,0 +1,4 @@
+namespace HiveMonitoring.Services
+{
+    public delegate void LoadingStateChangedEventHandler(object sender, LoadingStateChangedEventArgs e);
+}
