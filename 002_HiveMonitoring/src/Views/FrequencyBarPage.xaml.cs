@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using HiveMonitoring.Controls;
 using HiveMonitoring.Enums;
 using HiveMonitoring.Extensions;
 using HiveMonitoring.Managers;
