@@ -22,7 +22,7 @@ namespace HiveMonitoring.Droid
         {
             base.OnNewToken(p0);
             // Forms subscribers learn of token rotation here; the token is not stored.
-            Xamarin.Forms.MessagingCenter.Send(this, "NotificationTokenChanged", p0);
+            Xamarin.Forms.MessagingCenter.Send<object, string>(this, "NotificationTokenChanged", p0);
         }
 
         public override void OnMessageReceived(RemoteMessage remoteMessage)

@@ -14,8 +14,8 @@ namespace HiveMonitoring.Models {
             // Clamps the start to the oldest retained sample, so evicted slots are never read.
             _offset = Math.Max(from, source.MinIndex);
             // Excludes the upper bound. With from 0, to 20, MinIndex 7 and MaxIndex 11, the offset
-            // is 7 and the count is 4, so index 11 itself is left out.
-            _count = Math.Max(0, Math.Min(to, source.MaxIndex) - _offset);
+            // is 7 and the count is 5, so index 11 is the last point.
+            _count = Math.Max(0, Math.Min(to, source.MaxIndex + 1) - _offset);
         }
 
         public PlotPoint this[int index] {

@@ -288,7 +288,7 @@ namespace HiveMonitoring.Services
                 }
                 catch (Exception)
                 {
-                    // Ignore
+                    throw;
                 }
             } while (to < loadingFrom);
 
