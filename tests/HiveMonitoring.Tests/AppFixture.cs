@@ -43,6 +43,13 @@ public sealed class AppFixture
         (await http.PostAsJsonAsync(path, json)).EnsureSuccessStatusCode();
     }
 
+    public static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition());
+    }
+
     class Doubles : IOsCulture, IVersionManager, INotificationTokenManager
     {
         public string GetCultureName() => CultureName;
