@@ -13,6 +13,8 @@ using HiveServer.Client.Dtos;
 using SQLite;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Range = HiveMonitoring.Models.Range;
 using Xunit;
 
 [Collection("App")]

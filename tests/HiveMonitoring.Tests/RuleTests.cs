@@ -9,6 +9,7 @@ using HiveMonitoring.Services;
 using HiveServer.Client.Dtos;
 using HiveServer.Client.Enums;
 using Xunit;
+using Range = HiveMonitoring.Models.Range;
 
 [Collection("App")]
 public class RuleTests
