@@ -13,7 +13,6 @@ namespace HivePlots
         private readonly ContentView _content = new ContentView();
         private Rectangle _virtualBounds;
         private Rectangle _visibleBounds;
-        private Rectangle _pinchStart;
         private double _contentWidth;
 
         public ScrollOverlayView()
@@ -75,11 +74,10 @@ namespace HivePlots
 
         private void OnPinchChanged(object sender, PinchedEventArgs e)
         {
-            if (e.Status == GestureStatus.Started)
-                _pinchStart = _visibleBounds;
+            // A running scale is relative to the previous event, as the platform's detector reports it.
             var zoom = 1 + (e.Scale - 1) * ScalingSensitivity;
-            if (zoom > 0 && _pinchStart.Width > 0)
-                SetVisibleBounds(_pinchStart.Center.X - _pinchStart.Width / zoom / 2, _pinchStart.Width / zoom);
+            if (e.Status == GestureStatus.Running && zoom > 0 && _visibleBounds.Width > 0)
+                SetVisibleBounds(_visibleBounds.Center.X - _visibleBounds.Width / zoom / 2, _visibleBounds.Width / zoom);
         }
     }
 }

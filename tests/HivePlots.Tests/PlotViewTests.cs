@@ -80,9 +80,10 @@ public class PlotViewTests
         overlay.OnPinchStarted();
         overlay.OnPinchContinued(2);
         Assert.Equal(new Rectangle(25, 0, 50, 0), overlay.VisibleBounds);
-        overlay.OnPinchEnded(4);
+        overlay.OnPinchContinued(2);
+        overlay.OnPinchEnded(2);
         Assert.Equal(new Rectangle(37.5, 0, 25, 0), overlay.VisibleBounds);
-        Assert.Equal(3, changes);
+        Assert.Equal(2, changes);
 
         ((IScrollViewController)overlay).SetScrolledPosition(300, 0);
         Assert.Equal(new Rectangle(75, 0, 25, 0), overlay.VisibleBounds);
