@@ -1,14 +1,14 @@
 // Stand-in for Mono.Android: the Android types the app's platform code uses.
 namespace Android.Content
 {
-    public class Context
+    public partial class Context
     {
     }
 }
 
 namespace Android.App
 {
-    public class Activity : Android.Content.Context
+    public partial class Activity : Android.Content.Context
     {
     }
 }
