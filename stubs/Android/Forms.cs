@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -44,13 +43,11 @@ namespace Xamarin.Forms.Platform.Android
 
         public static bool IsInitialized { get; private set; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Init(Context activity, Bundle bundle)
         {
             if (IsInitialized) return;
             IsInitialized = true;
-            LoadReferences(Assembly.GetCallingAssembly());
-            LoadReferences(Assembly.GetEntryAssembly());
+            LoadAppAssemblies();
             Device.PlatformServices = new PlatformServices();
             Device.Info = new PhoneInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -63,14 +60,12 @@ namespace Xamarin.Forms.Platform.Android
             });
         }
 
-        // Loads the app's own assemblies (those beside it) so Registrar and DependencyService find their attributes.
-        static void LoadReferences(Assembly assembly)
+        // Loads every assembly the app ships (those beside it), as Xamarin.Android does at start, so Registrar and
+        // DependencyService find their attributes, also in assemblies no code refers to (such as renderers).
+        static void LoadAppAssemblies()
         {
-            if (assembly == null) return;
-            foreach (var name in assembly.GetReferencedAssemblies())
-                if (File.Exists(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll"))
-                    && AppDomain.CurrentDomain.GetAssemblies().All(a => a.GetName().Name != name.Name))
-                    LoadReferences(Assembly.Load(name));
+            foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                try { Assembly.Load(AssemblyName.GetAssemblyName(file)); } catch (BadImageFormatException) { }
         }
 
         // Shows a page as the screen does: gives its elements (and those added later) a native side, lays it out at screen

@@ -11,11 +11,8 @@ namespace Xamarin.Forms.Platform.Android
         private Application _application;
         private bool _started;
 
-        protected void LoadApplication(Application application)
-        {
-            _application = application;
-            Forms.Show(application.MainPage);
-        }
+        // The application shows its main page through Forms.Init's platform; the activity drives its lifecycle.
+        protected void LoadApplication(Application application) => _application = application;
 
         // The app starts on the first OnStart, resumes on later ones and sleeps when the activity stops.
         protected internal override void OnStart()
