@@ -1,5 +1,5 @@
-// The Android OS's part: starts the app's main activity, prints what its first screen shows, and stops the activity
-// once standard input closes.
+// The Android OS's part: starts the app's main activity, prints what its first screen shows (again on each input line),
+// and stops the activity once standard input closes.
 using System;
 using System.Linq;
 using Android.App;
@@ -11,13 +11,12 @@ var os = new Instrumentation();
 os.CallActivityOnCreate(activity, null);
 os.CallActivityOnStart(activity);
 os.CallActivityOnResume(activity);
-
-var page = Application.Current.MainPage is Shell shell ? shell.CurrentPage : Application.Current.MainPage;
-Console.WriteLine($"== {page.Title}");
-foreach (var element in ((IElementController)page).Descendants().OfType<VisualElement>().Where(e => e.IsVisible))
-    Console.WriteLine(element is Label label ? label.Text : element is ListView list ? string.Join("\n", list.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>()) : null);
-
-while (Console.ReadLine() != null)
+do
 {
+    var page = Application.Current.MainPage is Shell shell ? shell.CurrentPage : Application.Current.MainPage;
+    Console.WriteLine($"== {page.Title}");
+    foreach (var label in ((IElementController)page).Descendants().OfType<Label>().Where(l => l.IsVisible && !string.IsNullOrEmpty(l.Text)))
+        Console.WriteLine(label.Text);
 }
+while (Console.ReadLine() != null);
 os.CallActivityOnStop(activity);
