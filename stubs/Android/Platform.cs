@@ -44,7 +44,7 @@ namespace Xamarin.Forms.Platform.Android
         public VisualElement NewElement { get; }
     }
 
-    public class ScrollViewRenderer : global::Android.Views.View
+    public class ScrollViewRenderer : global::Android.Views.View, IRegisterable
     {
         private float _lastX, _lastY;
 
