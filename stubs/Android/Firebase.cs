@@ -45,7 +45,7 @@ namespace Firebase.Messaging
     public class FirebaseMessaging
     {
         private static readonly string TokenFile = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "HiveMonitoring", "firebase-token");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "HiveMonitoring", "firebase-token");
 
         public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
 
