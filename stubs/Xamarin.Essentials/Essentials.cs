@@ -92,7 +92,7 @@ namespace Xamarin.Essentials
     public static class Preferences
     {
         private static readonly string FilePath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "HiveMonitoring", "preferences.txt");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "HiveMonitoring", "preferences.txt");
         private static readonly object Lock = new object();
 
         public static int Get(string key, int defaultValue)

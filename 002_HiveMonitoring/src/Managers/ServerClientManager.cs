@@ -24,7 +24,7 @@ namespace HiveMonitoring.Managers
         private ServerClientManager()
         {
             _db = new SQLiteConnection(Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "HiveMonitoring.db3"));
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "HiveMonitoring.db3"));
             _db.CreateTable<KeyValueModel>();
             _apiKey = Read(ApiKeyId);
             Client = CreateClient();
