@@ -35,8 +35,9 @@ namespace HiveMonitoring.Views
             InitializeComponent();
             _predictor = DependencyService.Get<IForecaster>();
 
-            // If we have a new API key, recalculate the forecasts
+            // If we have a new API key or new units, recalculate the forecasts
             ServerClientManager.Instance.ApiKeyChanged += (sender, args) => { _initializedForecast = false; };
+            Settings.Instance.PropertyChanged += (sender, args) => { _initializedForecast = false; };
 
             BindingContext = this;
         }
