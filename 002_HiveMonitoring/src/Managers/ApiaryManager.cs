@@ -58,6 +58,8 @@ namespace HiveMonitoring.Managers
 
         private async void Refresh()
         {
+            if (IsRefreshing)
+                return;
             IsRefreshing = true;
             try
             {
