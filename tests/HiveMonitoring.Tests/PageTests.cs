@@ -102,11 +102,16 @@ public class PageTests
         await HiveManager.Instance.Refresh();
         HiveManager.Instance.SelectedHive = HiveManager.Instance.Hives.Single(h => h.Id == 705);
         var page = new TemperaturePage();
+        var frequency = new FrequencyBarPage();
         var alerts = new List<string>();
         MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => alerts.Add(a.Message));
         await ServerClientManager.Instance.ChangeApiKey(Guid.NewGuid().ToString(), false);
         try
         {
+            // A start older than anything loaded makes the frequency page load; the hive is unknown under this key.
+            frequency.FindByName<RoundedDatePicker>("PickerStart").DatePickerElement.Date = DateTime.Today.AddYears(-10);
+            await AppFixture.Until(() => alerts.Contains("msgError".Translate()));
+            alerts.Clear();
             await Pull(page);
             await AppFixture.Until(() => alerts.Contains("msgError".Translate()));
         }
@@ -134,7 +139,7 @@ public class PageTests
         await AppFixture.Until(() => forecast.ForecastModels.Any(m => m.HiveName == "Forecast"));
         var days = forecast.ForecastModels.Single(m => m.HiveName == "Forecast").Forecasts;
         Assert.Equal(5, days.Count);
-        Assert.Contains(Texts(forecast), t => t.Contains(days[0].TemperatureMax));
+        await AppFixture.Until(() => Texts(forecast).Any(t => t.Contains(days[0].TemperatureMax)));
         Assert.EndsWith(" °C", days[0].TemperatureMax);
         try
         {

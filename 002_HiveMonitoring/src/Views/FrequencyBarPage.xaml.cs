@@ -9,6 +9,7 @@ using HiveMonitoring.Models;
 using HiveMonitoring.Services;
 using HiveServer.Client.Enums;
 using HivePlots;
+using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -137,9 +138,18 @@ namespace HiveMonitoring.Views
         {
             if (_hiveManager.SelectedHive == null) return;
 
-            // Force is true only on pull-to-refresh.
-            PlotData = await _graphStorageService.GetPlotDataAsync(_hiveManager.SelectedHive.Id, Attributes,
-                start.ToUnixTime(), end.ToUnixTime(), force);
+            try
+            {
+                // Force is true only on pull-to-refresh.
+                PlotData = await _graphStorageService.GetPlotDataAsync(_hiveManager.SelectedHive.Id, Attributes,
+                    start.ToUnixTime(), end.ToUnixTime(), force);
+            }
+            catch (Exception ex)
+            {
+                // As in MultiGraphView: a failed load keeps the previous data and shows an alert.
+                Crashes.TrackError(ex);
+                await Application.Current.MainPage.DisplayAlert("lblError".Translate(), "msgError".Translate(), "Ok");
+            }
 
             // These events are raised again even when the setter saw equal data and returned
             // early.
