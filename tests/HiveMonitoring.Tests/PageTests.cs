@@ -53,8 +53,11 @@ public class PageTests
             new { time = now.AddDays(-3).ToUnixTime(), tempIn = 30f, vbatIn = 3.75f, inCounts = gates, outCounts = gates, fft = new[] { 2, 4 }, amplitude = 1.5f },
             new { time = now.AddHours(-30).ToUnixTime(), tempIn = 31f, vbatIn = 4.2f, inCounts = gates, outCounts = gates, fft = new[] { 4, 0 }, amplitude = 0.5f },
         });
+        await _fixture.Device("/api/hives", new { id = 703, name = "Empty" });
         await HiveManager.Instance.Refresh();
-        var page = new GraphsPage();
+        HiveManager.Instance.SelectedHive = HiveManager.Instance.Hives.Single(h => h.Id == 704);
+        await Shell.Current.GoToAsync("//graphs");
+        var page = (GraphsPage)Shell.Current.CurrentPage;
         var views = ((IEnumerable<ContentView>)page.FindByName<CarouselView>("Graphs").ItemsSource).ToArray();
         var temperature = (TemperaturePage)views[0];
         var counter = (CounterPage)views[4];
@@ -64,13 +67,6 @@ public class PageTests
         var title = (Label)Shell.GetTitleView(page);
         var picker = page.FindByName<HivePicker>("HivePicker");
 
-        ((TapGestureRecognizer)title.GestureRecognizers[0]).SendTapped(title);
-        Assert.True(picker.IsVisible);
-        var list = (ListView)picker.Content;
-        list.NotifyRowTapped(HiveManager.Instance.Hives.IndexOf(HiveManager.Instance.Hives.Single(h => h.Id == 704)));
-
-        Assert.False(picker.IsVisible);
-        Assert.Equal("Graphs", HiveManager.Instance.SelectedHive.Name);
         await AppFixture.Until(() => graph.PlotData.MaxIndex == 1 && battery.PlotData.MaxIndex == 1 && frequency.Plot?.Bars.Count == 2 && counter.TotalCount > 0);
         Assert.Equal(new float?[] { 50, 100 }, battery.Plot.Series[0].GetPoints(0, 1).Select(p => p.Y));
         Assert.Equal(gates.Select(g => 2 * g), counter.InCounts);
@@ -93,6 +89,16 @@ public class PageTests
         Assert.True(overlay.IsVisible && placeholder.IsVisible);
         ((TapGestureRecognizer)overlay.GestureRecognizers[0]).SendTapped(overlay);
         await AppFixture.Until(() => placeholder.Children.Count == 0 && !overlay.IsVisible);
+
+        ((TapGestureRecognizer)title.GestureRecognizers[0]).SendTapped(title);
+        Assert.True(picker.IsVisible);
+        var list = (ListView)picker.Content;
+        list.NotifyRowTapped(HiveManager.Instance.Hives.IndexOf(HiveManager.Instance.Hives.Single(h => h.Id == 703)));
+
+        Assert.False(picker.IsVisible);
+        Assert.Equal("Empty", HiveManager.Instance.SelectedHive.Name);
+        await AppFixture.Until(() => graph.PlotData.MaxIndex == -1 && frequency.Plot.Bars.Count == 0);
+        await Shell.Current.GoToAsync("//main");
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using HiveMonitoring.Controls;
+using HiveMonitoring.Managers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -44,6 +45,14 @@ namespace HiveMonitoring.Views
 
                 _graphFocused = true;
             });
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // The graphs load on a hive change, and the hive may have been selected before this page
+            // existed: reloading the hives selects it again, as the graph pages' pull-to-refresh does.
+            HiveManager.Instance.Refresh(false);
         }
 
         private void TitleBarOnTapped(object sender, System.EventArgs e)
