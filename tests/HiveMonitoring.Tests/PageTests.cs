@@ -13,6 +13,7 @@ using HiveMonitoring.Extensions;
 using HiveMonitoring.Managers;
 using HiveMonitoring.Models;
 using HiveMonitoring.Views;
+using HivePlots;
 using WeatherPredictor;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -137,6 +138,13 @@ public class PageTests
         await _fixture.Device("/api/hives/706/history", Enumerable.Range(0, 30).Select(h =>
             new { time = start.AddHours(h * 2 + 1).ToUnixTime(), tempOut = 15f + h % 12, humidityOut = 60f, weight = 20f }).ToArray());
         await HiveManager.Instance.Refresh();
+        HiveManager.Instance.SelectedHive = HiveManager.Instance.Hives.Single(h => h.Id == 706);
+        var temperature = new TemperaturePage();
+        var graph = temperature.FindByName<MultiGraphView>("GraphTemperature");
+        float? LastOutside() => ((IPlotLinearSource)All<PlotView>(graph).Single().Source).Series[1].GetPoints(29, 29).Single().Y;
+        All<Button>(temperature).Single(b => GraphInterval.Week.Equals(b.CommandParameter)).SendClicked();
+        await AppFixture.Until(() => graph.PlotData.MaxIndex == 29);
+        Assert.Equal(20f, LastOutside());
         var forecast = new ForecastPage();
         var status = new StatusPage();
         var settings = new SettingsPage();
@@ -152,6 +160,7 @@ public class PageTests
             settings.FindByName<Picker>("WeightPicker").SelectedIndex = 1;
             settings.FindByName<Picker>("TemperaturePicker").SelectedIndex = 1;
             Assert.Contains("Weight: 44.1 lb", Texts(await Card(status, "Forecast")));
+            await AppFixture.Until(() => Math.Abs(LastOutside().Value - 68f) < 0.01f);
             forecast.SendDisappearing();
             forecast.SendAppearing();
             await AppFixture.Until(() => forecast.ForecastModels.Any(m => m.HiveName == "Forecast"));

@@ -44,6 +44,9 @@ namespace HiveMonitoring.Controls
                         break;
                 }
             };
+
+            // The lines' unit converters follow Settings, so a unit change redraws the plot.
+            Settings.Instance.PropertyChanged += (sender, args) => this.OnPropertyChanged(nameof(this.Plot));
         }
 
         public bool Focusable
