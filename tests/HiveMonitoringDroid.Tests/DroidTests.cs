@@ -93,10 +93,11 @@ public class DroidTests : IClassFixture<DroidFixture>
     }
 
     [Fact]
-    public async Task StartRegistersInstallTokenOnceAndNotAgainWhenUnchanged()
+    public async Task StartRegistersInstallTokenOnceAndAgainUnderANewKey()
     {
         var key = await SignIn();
-        File.Delete(Path.Combine(LocalData, "HiveMonitoring", "firebase-token"));
+        var installToken = new FileInfo(Path.Combine(LocalData, "HiveMonitoring", "firebase-token"));
+        if (installToken.Exists) installToken.Delete();
         Launch();
         await Until(async () => (await Registrations(key)).Any());
         var token = await new NotificationTokenManager().GetCurrentToken();
@@ -106,6 +107,10 @@ public class DroidTests : IClassFixture<DroidFixture>
 
         Assert.Equal(new[] { token }, await Registrations(key));
         Assert.Equal(token, ServerClientManager.Instance.ServerDeviceToken);
+
+        var second = await SignIn();
+        Launch();
+        await Until(async () => (await Registrations(second)).Contains(token));
     }
 
     [Fact]

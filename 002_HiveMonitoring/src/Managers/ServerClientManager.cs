@@ -53,10 +53,12 @@ namespace HiveMonitoring.Managers
 
         /// <summary>
         /// Stores the key and rebuilds the client; with refresh, listeners are told so they reload.
+        /// The device token the server knew was registered under the old key, so it is forgotten.
         /// </summary>
         public Task ChangeApiKey(string apiKey, bool refresh)
         {
             Write(ApiKeyId, apiKey);
+            _db.Delete<KeyValueModel>(DeviceTokenId);
             _apiKey = apiKey;
             Client = CreateClient();
             if (refresh)
