@@ -42,6 +42,14 @@ public class ConverterTests
     }
 
     [Fact]
+    public void StringValuesWriteAsQuotedJsonThatReadsBack()
+    {
+        var text = "Hive \"A\", {north} \\ row";
+        var json = JsonConvert.SerializeObject(new ApiaryDto { Notes = text });
+        Assert.Equal(text, JsonConvert.DeserializeObject<ApiaryDto>(json).Notes);
+    }
+
+    [Fact]
     public void EnumsReadFromNumbersAndNumericStrings()
     {
         var inspection = JsonConvert.DeserializeObject<InspectionDto>("{\"colonyCondition\":1,\"temperament\":\"3\"}");

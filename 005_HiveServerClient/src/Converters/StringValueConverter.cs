@@ -20,9 +20,8 @@ namespace HiveServer.Client.Converters
 
 		public override void WriteJson(JsonWriter writer, string value, JsonSerializer serializer)
 		{
-			// Writes the string unquoted as raw JSON, so the value must already be valid JSON
-			// text.
-			writer.WriteRawValue(value);
+			// Writes the string as a quoted, escaped JSON string, as ReadJson reads it back.
+			writer.WriteValue(value);
 		}
 
 		public override string ReadJson(JsonReader reader, Type objectType, string existingValue, bool hasExistingValue,
