@@ -86,8 +86,10 @@ public class PageTests
         All<Button>(graph).Single().SendClicked();
         var placeholder = page.FindByName<StackLayout>("GraphPlaceholder");
         var overlay = page.FindByName<Grid>("FocusedGraphGrid");
-        Assert.Same(graph.Lines, ((MultiGraphView)placeholder.Children.Single()).Lines);
+        var copy = (MultiGraphView)placeholder.Children.Single();
+        Assert.Same(graph.Lines, copy.Lines);
         Assert.True(overlay.IsVisible && placeholder.IsVisible);
+        await AppFixture.Until(() => copy.PlotData.MaxIndex == 0);
         ((TapGestureRecognizer)overlay.GestureRecognizers[0]).SendTapped(overlay);
         await AppFixture.Until(() => placeholder.Children.Count == 0 && !overlay.IsVisible);
 
@@ -99,6 +101,7 @@ public class PageTests
         Assert.False(picker.IsVisible);
         Assert.Equal("Empty", HiveManager.Instance.SelectedHive.Name);
         await AppFixture.Until(() => graph.PlotData.MaxIndex == -1 && frequency.Plot.Bars.Count == 0);
+        Assert.Equal(0, copy.PlotData.MaxIndex);
         await Shell.Current.GoToAsync("//main");
     }
 
@@ -155,11 +158,14 @@ public class PageTests
         Assert.Equal(5, days.Count);
         await AppFixture.Until(() => Texts(forecast).Any(t => t.Contains(days[0].TemperatureMax)));
         Assert.EndsWith(" °C", days[0].TemperatureMax);
+        var discarded = HiveManager.Instance.Hives.Single(h => h.Id == 706);
+        await HiveManager.Instance.Refresh();
         try
         {
             settings.FindByName<Picker>("WeightPicker").SelectedIndex = 1;
             settings.FindByName<Picker>("TemperaturePicker").SelectedIndex = 1;
             Assert.Contains("Weight: 44.1 lb", Texts(await Card(status, "Forecast")));
+            Assert.EndsWith(" kg", discarded.Weight);
             await AppFixture.Until(() => Math.Abs(LastOutside().Value - 68f) < 0.01f);
             forecast.SendDisappearing();
             forecast.SendAppearing();

@@ -32,21 +32,41 @@ namespace HiveMonitoring.Controls
 
             BindingContext = this;
 
-            // The handler is never removed, so the singleton keeps this view alive and reloads it
-            // on every hive change.
-            this._hiveManager.PropertyChanged += (sender, args) =>
-            {
-                switch (args.PropertyName)
-                {
-                    case nameof(HiveManager.SelectedHive):
-                        // Change the plot to the new hive's data
-                        this.ChangeInterval(this.Interval);
-                        break;
-                }
-            };
+            // Both handlers are removed when the view is taken out of its parent (OnParentSet).
+            this._hiveManager.PropertyChanged += this.HiveManagerOnPropertyChanged;
 
             // The lines' unit converters follow Settings, so a unit change redraws the plot.
-            Settings.Instance.PropertyChanged += (sender, args) => this.OnPropertyChanged(nameof(this.Plot));
+            Settings.Instance.PropertyChanged += this.SettingsOnPropertyChanged;
+        }
+
+        private void HiveManagerOnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
+        {
+            switch (args.PropertyName)
+            {
+                case nameof(HiveManager.SelectedHive):
+                    // Change the plot to the new hive's data
+                    this.ChangeInterval(this.Interval);
+                    break;
+            }
+        }
+
+        private void SettingsOnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args) =>
+            this.OnPropertyChanged(nameof(this.Plot));
+
+        /// <summary>
+        /// A view taken out of its parent, as the enlarged copy once it is hidden, stops following the
+        /// singletons, so they don't keep it alive; put back, it follows them again.
+        /// </summary>
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            this._hiveManager.PropertyChanged -= this.HiveManagerOnPropertyChanged;
+            Settings.Instance.PropertyChanged -= this.SettingsOnPropertyChanged;
+            if (this.Parent != null)
+            {
+                this._hiveManager.PropertyChanged += this.HiveManagerOnPropertyChanged;
+                Settings.Instance.PropertyChanged += this.SettingsOnPropertyChanged;
+            }
         }
 
         public bool Focusable

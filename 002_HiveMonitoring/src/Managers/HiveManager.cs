@@ -57,6 +57,8 @@ namespace HiveMonitoring.Managers
             {
                 var dtos = await _serverClientManager.Client.GetAsync<HiveDto[]>("/api/hives");
                 var selectedId = SelectedHive?.Id;
+                foreach (var old in Hives)
+                    old.Dispose();
                 Hives.Clear();
                 foreach (var dto in dtos)
                 {

@@ -13,23 +13,15 @@ namespace HiveMonitoring.Models
     /// Wraps one HiveDto for binding. Weight and temperature texts follow the user's unit settings,
     /// while battery and signal percentages are formatted once here.
     /// </summary>
-    public class HiveViewModel : INotifyPropertyChanged
+    public class HiveViewModel : INotifyPropertyChanged, IDisposable
     {
         readonly HiveDto _dto;
         readonly Settings _settings = Settings.Instance;
 
         public HiveViewModel(HiveDto dto)
         {
-            // Only unit changes matter here, so other Settings properties are ignored. The handler
-            // is attached to the shared Settings.Instance and is not detached here.
-            _settings.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName == nameof(Settings.Weight))
-                    CountWeights();
-
-                if (e.PropertyName == nameof(Settings.Temperature))
-                    CountTemperatures();
-            };
+            // The handler is attached to the shared Settings.Instance and detached by Dispose.
+            _settings.PropertyChanged += SettingsOnPropertyChanged;
 
             _dto = dto;
 
@@ -58,6 +50,21 @@ namespace HiveMonitoring.Models
             RssiIn = _dto.RssiIn.GetFormattedString(percentageConverter, "%", signalRange);
             RssiOut = _dto.RssiOut.GetFormattedString(percentageConverter, "%", signalRange);
         }
+
+        // Only unit changes matter here, so other Settings properties are ignored.
+        void SettingsOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Settings.Weight))
+                CountWeights();
+
+            if (e.PropertyName == nameof(Settings.Temperature))
+                CountTemperatures();
+        }
+
+        /// <summary>
+        /// Stops following the unit settings, so Settings no longer keeps a discarded view model alive.
+        /// </summary>
+        public void Dispose() => _settings.PropertyChanged -= SettingsOnPropertyChanged;
 
         #region Properties
 
