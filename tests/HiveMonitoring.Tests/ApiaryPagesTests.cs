@@ -98,7 +98,8 @@ public class ApiaryPagesTests : IPhotoPickerService
     [Fact]
     public async Task HivesAreListedByNameCreatedEditedAndDeleted()
     {
-        var page = new ApHivesPage((await Post(new ApiaryDto { ApiaryName = "Hive yard" }))[0]);
+        var yard = (await Post(new ApiaryDto { ApiaryName = "Hive yard" }))[0];
+        var page = new ApHivesPage(yard);
         await Shell.Current.Navigation.PushAsync(page);
         foreach (var name in new[] { "Bravo", "Alpha" })
         {
@@ -123,6 +124,7 @@ public class ApiaryPagesTests : IPhotoPickerService
 
         var editAlpha = await Open<EditOrCreateApHive>(() => Invoke(page, "ListView_OnItemTapped", new ItemTappedEventArgs(null, page.Hives[0])));
         await Save(editAlpha, () => page.Hives.Count == 1, "Delete");
+        await PopAndDelete($"/api/apiary/{yard.ApiaryDto.Id}");
         Assert.Equal("Bravo", page.Hives.Single().Name);
     }
 
@@ -206,6 +208,16 @@ public class ApiaryPagesTests : IPhotoPickerService
     }
 
     static Task Settled(Func<bool> condition) => AppFixture.Until(() => !Manager.IsRefreshing && condition());
+
+    // A popped page no longer follows the apiaries: deleting what it lists leaves its rows as they were.
+    static async Task PopAndDelete(string path)
+    {
+        await Shell.Current.Navigation.PopAsync();
+        await Settled(() => true);
+        await ServerClientManager.Instance.Client.DeleteAsync(path);
+        Manager.RefreshCommand.Execute(null);
+        await Settled(() => true);
+    }
 
     static async Task<ApiaryViewModel[]> Post(params ApiaryDto[] apiaries)
     {

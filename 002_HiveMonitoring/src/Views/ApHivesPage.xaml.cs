@@ -31,6 +31,15 @@ namespace HiveMonitoring.Views
             BindingContext = this;
         }
 
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            // Popped off the navigation stack, the page stops following the apiaries, so the manager
+            // doesn't keep it alive and rebuilding its list.
+            if (Parent == null)
+                _apiaryManager.ApiariesChanged -= ApiariesChanged;
+        }
+
         private void ApiariesChanged(object sender, PropertyChangedEventArgs e)
         {
             // The list is cleared before the lookup, so it stays empty if the apiary is no longer

@@ -45,6 +45,15 @@ namespace HiveMonitoring.Views
 			BindingContext = this;
 		}
 		
+		protected override void OnParentSet()
+		{
+			base.OnParentSet();
+			// Popped off the navigation stack, the page stops following the apiaries, so the manager
+			// doesn't keep it alive and rebuilding its list.
+			if (Parent == null)
+				_apiaryManager.ApiariesChanged -= ApiariesChanged;
+		}
+
 		private void ApiariesChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			// Cleared first so the list stays empty if the hive is gone.
