@@ -30,7 +30,16 @@ public class ApiaryPagesTests : IPhotoPickerService
         DependencyService.RegisterSingleton<IPhotoPickerService>(this);
     }
 
-    public Task<Stream> GetImageStreamAsync() => Task.FromResult<Stream>(new MemoryStream(Photo));
+    public Task<Stream> GetImageStreamAsync() => Task.FromResult<Stream>(new TrickleStream(Photo));
+
+    // Hands out one byte a read, as file and platform streams may return fewer bytes than asked.
+    class TrickleStream : MemoryStream
+    {
+        public TrickleStream(byte[] data) : base(data) { }
+
+        public override Task<int> ReadAsync(byte[] buffer, int offset, int count, System.Threading.CancellationToken token) =>
+            base.ReadAsync(buffer, offset, Math.Min(count, 1), token);
+    }
 
     [Fact]
     public async Task ApiariesAreListedCreatedWithLocationAndPhotoEditedAndDeleted()
@@ -87,6 +96,11 @@ public class ApiaryPagesTests : IPhotoPickerService
             Assert.True(All<StackLayout>(page)[0].IsVisible);
             Click(page, "Go to apiaries");
             await AppFixture.Until(() => Top is ApiariesPage);
+            await Post(new ApiaryDto { ApiaryName = "Pinned later", Lat = 46.5, Lng = 17.5 });
+            page.SendDisappearing();
+            page.SendAppearing();
+            await AppFixture.Until(() => All<Map>(page).Any());
+            Assert.False(All<StackLayout>(page)[0].IsVisible);
         }
         finally
         {

@@ -54,9 +54,15 @@ namespace HiveMonitoring.Controls
 		  if (stream != null)
 		  {
 			// The array is sized from the stream length before reading, so this relies on a stream
-			// whose Length is known and fits in an int.
-			ImageArray = new byte[stream.Length];
-			await stream.ReadAsync(ImageArray, 0, (int)stream.Length);
+			// whose Length is known and fits in an int. A read may return fewer bytes than asked, so
+			// reading goes on until the array is full or the stream ends; the stream is closed after.
+			using (stream)
+			{
+				ImageArray = new byte[stream.Length];
+				int read, total = 0;
+				while (total < ImageArray.Length && (read = await stream.ReadAsync(ImageArray, total, ImageArray.Length - total)) > 0)
+					total += read;
+			}
 			OnPropertyChanged("ImageArray");
 		  }
 

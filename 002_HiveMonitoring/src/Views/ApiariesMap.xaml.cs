@@ -21,8 +21,8 @@ namespace HiveMonitoring.Views
         }
 
         /// <summary>
-        /// Setup runs only on the first appearance; later appearances reuse the map and pins built
-        /// here.
+        /// Setup runs on the first appearance with a positioned apiary; later appearances reuse the
+        /// map and pins built here.
         /// </summary>
         private async void ApiariesMap_OnAppearing(object sender, EventArgs e)
         {
@@ -30,7 +30,6 @@ namespace HiveMonitoring.Views
             {
                 return;
             }
-            _initialized = true;
             // With no positioned apiary there is nothing to pin or centre on; the First call below
             // relies on this check.
             if (!ApiaryManager.Instance.Apiaries.Any(a => a.Position.HasValue))
@@ -38,6 +37,8 @@ namespace HiveMonitoring.Views
                 NoApiariesLayout.IsVisible = true;
                 return;
             }
+            _initialized = true;
+            NoApiariesLayout.IsVisible = false;
             var centreSet = false;
             var mapCentre = new Position(0, 0);
             // Location failures such as denied permission are swallowed, and the map falls back to
