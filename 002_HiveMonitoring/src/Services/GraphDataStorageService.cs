@@ -115,8 +115,9 @@ namespace HiveMonitoring.Services
             var leHumidity = new List<float>();
             long lastKey = relevantData.Last().Key;
 
-            foreach (var point in relevantData)
+            for (int i = 0; i < relevantData.Length; i++)
             {
+                var point = relevantData[i];
                 from = point.Key;
                 if (from < toNextDay)
                 {
@@ -134,7 +135,8 @@ namespace HiveMonitoring.Services
                 }
 
                 // A bucket closes on the first sample past its end or on the last sample. The
-                // sample that closes a bucket by passing its end is not added to the next one.
+                // sample that closes a bucket by passing its end is taken again for the next one,
+                // so it joins its own day even after days with no data.
                 if (toNextDay <= from || lastKey == from)
                 {
                     // A day with no temperature or no humidity produces no summary, so gaps shift
@@ -158,6 +160,8 @@ namespace HiveMonitoring.Services
 
                     leHumidity.Clear();
                     leTemp.Clear();
+                    if (toNextDay <= from)
+                        i--;
                     toNextDay += 24 * 60 * 60 * 1000;
                 }
             }

@@ -117,11 +117,9 @@ namespace HiveMonitoring.Views
             foreach (var hive in GraphCounter.PlotData.Data)
             {
                 // process IN counts
-                if (hive.Values.TryGetValue(HiveServer.Client.Enums.GraphAttribute.CountsInAll, out var inCounts))
+                if (hive.Values.TryGetValue(HiveServer.Client.Enums.GraphAttribute.CountsInAll, out var inCounts) &&
+                    inCounts != null)
                 {
-                    // Leaves the rest of this hive's entry, including its OUT counts, unprocessed
-                    // when its IN value is null.
-                    if (inCounts == null) continue;
                     // This cast throws if the value is not an int array, and the loop throws if it
                     // has fewer than GatesCount entries.
                     int[] inCountsTyped = (int[])inCounts;

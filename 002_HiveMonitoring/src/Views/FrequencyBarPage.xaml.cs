@@ -85,9 +85,9 @@ namespace HiveMonitoring.Views
         {
 	        if (plotData == null) return new IPlotBar[] {};
 
-            // The first sample that has interval counts sets how many bars there are; later
-            // samples are read at those indices.
-            var valueObj = plotData.Data?.FirstOrDefault(value => value.Values[GraphAttribute.FFT] != null);
+            // The first sample that has interval counts and a frequency value sets how many bars
+            // there are; later samples are read at those indices.
+            var valueObj = plotData.Data?.FirstOrDefault(value => value.Values[GraphAttribute.FFT] != null && value.Values[GraphAttribute.Amplitude] != null);
 
             // If there is no usable sample, no bars are returned, and so no division by a zero
             // count occurs.
