@@ -32,7 +32,7 @@ namespace HivePlots
         private readonly ScrollOverlayView _overlayView;
         private readonly SKCanvasView _graph;
         private readonly StackLayout _titleLayout;
-        private readonly List<string> _titles = new List<string>();
+        private readonly List<(string, System.Drawing.Color)> _titles = new List<(string, System.Drawing.Color)>();
 
         [Xamarin.Forms.Internals.Preserve(Conditional = true)]
         public PlotView()
@@ -106,15 +106,15 @@ namespace HivePlots
                     // Only the horizontal extent matters, because the overlay scrolls horizontally
                     // only.
                     _overlayView.VirtualBounds = new Rectangle(linearSource.XMin, 0, linearSource.XMax - linearSource.XMin, 0);
-                    // Labels are rebuilt only when some series name is not already listed, so
-                    // repeated Changed events with the same names keep the existing labels.
-                    if (!(linearSource.Series.All(s => _titles.Contains(s.Name))))
+                    // Labels are rebuilt only when the series' names or colours differ from the
+                    // listed ones, so repeated Changed events with the same series keep the labels.
+                    if (!linearSource.Series.Select(s => (s.Name, s.Color)).SequenceEqual(_titles))
                     {
                         _titles.Clear();
                         _titleLayout.Children.Clear();
                         foreach (var series in linearSource.Series)
                         {
-                            _titles.Add(series.Name);
+                            _titles.Add((series.Name, series.Color));
                             _titleLayout.Children.Add(new Label
                             {
                                 TextColor = series.Color,
@@ -265,10 +265,13 @@ namespace HivePlots
                 0, 0, 1
                 );
 
-            // With no timestamps, no x-axis labels can match.
+            // The grids get the bounds in data units the matrix maps onto paintRect: x stays in
+            // pixels, y runs from 0 at the bottom to the height at the top edge. With no
+            // timestamps, no x-axis labels can match.
             textsToDraw.AddRange(
                 PaintGrids(
-                    source.Grids, surface.Canvas, matrix, paintRect, paintRect,
+                    source.Grids, surface.Canvas, matrix,
+                    new SKRect(paintRect.Left, 0, paintRect.Right, paintRect.Height / heightFactor), paintRect,
                     new Dictionary<float, long?>(), scaleX));
 
             PaintTexts(textsToDraw, surface.Canvas);
@@ -476,8 +479,8 @@ namespace HivePlots
                             {
                                 // Timestamps are in milliseconds. If no entry has a timestamp,
                                 // both values stay null and labels keep the time format.
-                                var maxYear = timestamps.LastOrDefault(t => t.Value.HasValue).Value;
-                                var minYear = timestamps.FirstOrDefault(t => t.Value.HasValue).Value;
+                                var maxYear = timestamps.Values.Max();
+                                var minYear = timestamps.Values.Min();
                                 if (maxYear.HasValue && minYear.HasValue)
                                 {
                                     var timeSpan = TimeSpan.FromMilliseconds(maxYear.Value - minYear.Value);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using HiveMonitoring.Models;
@@ -55,18 +56,30 @@ public class PlotViewTests
         Assert.True(ys[0].Average() < ys[1].Average());
     }
 
+    // The app's bars under one opaque grid every 5 units, so its lines can be found by colour.
+    class GridBarSource : IPlotBarSource
+    {
+        public GridBarSource(IList<IPlotBar> bars) => Bars = bars;
+        public IList<IPlotGrid> Grids { get; } = new IPlotGrid[] { new PlotLinearGrid(0, 5, DColor.Lime, 1) };
+        public IList<IPlotBar> Bars { get; }
+        public event EventHandler Changed { add { } remove { } }
+    }
+
     [Fact]
-    public void BarSourcePaintsBarsOfRelativeHeights()
+    public void BarSourcePaintsBarsOfRelativeHeightsWithGridLinesAtTheirValues()
     {
         var data = new PlotData<int>(1);
         var source = data.GetBarSource(d => new IPlotBar[] { d.GetBar(10, DColor.Red), d.GetBar(5, DColor.Blue) });
 
-        var ys = Paint(source, DColor.Red, DColor.Blue);
+        var ys = Paint(new GridBarSource(source.Bars), DColor.Red, DColor.Blue, DColor.Lime);
 
-        var red = ys[0].GroupBy(y => y).Count();
-        var blue = ys[1].GroupBy(y => y).Count();
+        // Grid lines cross the bars, so a bar's height is its span of rows.
+        var red = ys[0].Max() - ys[0].Min() + 1;
+        var blue = ys[1].Max() - ys[1].Min() + 1;
         Assert.Equal(85, red, 1.0);
         Assert.Equal(red / 2.0, blue, 1.0);
+        Assert.Contains(ys[2], y => Math.Abs(y - ys[0].Min()) <= 1);
+        Assert.Contains(ys[2], y => Math.Abs(y - ys[1].Min()) <= 1);
     }
 
     [Fact]
