@@ -23,6 +23,7 @@ namespace PinchableScrollView.Android
 
         protected override void OnElementChanged(VisualElementChangedEventArgs e)
         {
+            base.OnElementChanged(e);
             _scaleDetector = new ScaleGestureDetector(Context, this);
         }
 
