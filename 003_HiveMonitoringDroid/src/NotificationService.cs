@@ -34,8 +34,9 @@ namespace HiveMonitoring.Droid
             Intent intent = new Intent(this, typeof(MainActivity));
             intent.AddFlags(ActivityFlags.SingleTop);
 
-            // Request code 0 with OneShot: the intent can be used only once.
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            // The notification's id as request code gives each notification its own one-shot intent,
+            // so a tap on one doesn't use up the others'.
+            var pendingIntent = PendingIntent.GetActivity(this, NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
             var notificationBuilder = new NotificationCompat.Builder(this, NotificationChannelId)
                 .SetSmallIcon(Resource.Mipmap.ic_logo)
                 .SetLargeIcon(iconBitmap)

@@ -1,5 +1,5 @@
-// Stand-in for Mono.Android's Android.App, Android.Content and Android.Net: activities and their lifecycle, intents,
-// the gallery (a chooser), app resources and the notification shade.
+// Stand-in for Mono.Android's Android.App, Android.Content, Android.Net and Android.Service.Notification: activities and their lifecycle, intents,
+// the gallery (a chooser), app resources, pending intents and the notification shade.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -194,10 +194,17 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags { OneShot = 0x40000000 }
 
+    // The system keeps one token per request code and intent: asking again for the same pair hands back the same
+    // token, and a one-shot token is used up by its first send.
     public class PendingIntent
     {
-        private PendingIntent(Intent intent, PendingIntentFlags flags)
+        private static readonly List<PendingIntent> Tokens = new List<PendingIntent>();
+        private readonly int _requestCode;
+        private bool _canceled;
+
+        private PendingIntent(int requestCode, Intent intent, PendingIntentFlags flags)
         {
+            _requestCode = requestCode;
             Intent = intent;
             Flags = flags;
         }
@@ -205,7 +212,34 @@ namespace Android.App
         public Intent Intent { get; }
         public PendingIntentFlags Flags { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent, flags);
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            lock (Tokens)
+            {
+                var token = Tokens.FirstOrDefault(t => t._requestCode == requestCode && t.Intent.Component == intent.Component && t.Intent.Action == intent.Action);
+                if (token == null)
+                    Tokens.Add(token = new PendingIntent(requestCode, intent, flags));
+                return token;
+            }
+        }
+
+        // What a tap on a notification does: starts the intent's activity, unless the token is used up.
+        public void Send()
+        {
+            lock (Tokens)
+            {
+                if (_canceled)
+                    throw new CanceledException();
+                _canceled = Flags.HasFlag(PendingIntentFlags.OneShot);
+                if (_canceled)
+                    Tokens.Remove(this);
+            }
+            Console.WriteLine($"[PendingIntent] starts {Intent.Component?.Name}");
+        }
+
+        public class CanceledException : Exception
+        {
+        }
     }
 
     public enum NotificationImportance { Default = 3, High = 4 }
@@ -226,12 +260,15 @@ namespace Android.App
     public class Notification
     {
         internal string ChannelId, Title, Text;
+
+        public PendingIntent ContentIntent { get; internal set; }
     }
 
     // The notification shade prints what it shows; from Android 8 (API 26) a post to a channel never created is dropped.
     public class NotificationManager
     {
         private readonly HashSet<string> _channels = new HashSet<string>();
+        private readonly Dictionary<int, Notification> _shown = new Dictionary<int, Notification>();
 
         public void CreateNotificationChannel(NotificationChannel channel)
         {
@@ -241,9 +278,35 @@ namespace Android.App
         public void Notify(int id, Notification notification)
         {
             bool shown;
-            lock (_channels) shown = Build.VERSION.SdkInt < BuildVersionCodes.O || _channels.Contains(notification.ChannelId);
+            lock (_channels)
+            {
+                shown = Build.VERSION.SdkInt < BuildVersionCodes.O || _channels.Contains(notification.ChannelId);
+                if (shown)
+                    _shown[id] = notification;
+            }
             Console.WriteLine(shown ? $"[Notification {id}] {notification.Title}: {notification.Text}"
                 : $"[Notification {id}] dropped: no channel {notification.ChannelId}");
         }
+
+        public Android.Service.Notification.StatusBarNotification[] GetActiveNotifications()
+        {
+            lock (_channels)
+                return _shown.Select(n => new Android.Service.Notification.StatusBarNotification(n.Key, n.Value)).ToArray();
+        }
+    }
+}
+
+namespace Android.Service.Notification
+{
+    public class StatusBarNotification
+    {
+        internal StatusBarNotification(int id, Android.App.Notification notification)
+        {
+            Id = id;
+            Notification = notification;
+        }
+
+        public int Id { get; }
+        public Android.App.Notification Notification { get; }
     }
 }

@@ -175,15 +175,22 @@ public class DroidTests : IClassFixture<DroidFixture>
         var output = new StringWriter();
         var console = Console.Out;
         Console.SetOut(output);
+        var service = new NotificationService();
         try
         {
-            new NotificationService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["hive"] = "Linden", ["weight"] = "+1.5 kg" }));
+            service.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["hive"] = "Linden", ["weight"] = "+1.5 kg" }));
+            service.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["hive"] = "Acacia" }));
+            // Each of the stacked notifications opens the app when tapped.
+            var shade = (NotificationManager)service.GetSystemService(Android.Content.Context.NotificationService);
+            foreach (var shown in shade.GetActiveNotifications().OrderBy(n => n.Id).TakeLast(2))
+                shown.Notification.ContentIntent.Send();
         }
         finally
         {
             Console.SetOut(console);
         }
         Assert.Matches(@"\[Notification \d+\] Hive Weight Update: Linden\n\+1\.5 kg", output.ToString());
+        Assert.Equal(2, output.ToString().Split("[PendingIntent] starts MainActivity").Length - 1);
     }
 
     [Theory]
