@@ -64,8 +64,9 @@ namespace HiveMonitoring.Views
                 OnPropertyChanged(nameof(DisplayEmptyMessage));
             }
 
-            // Recalculate forecasts
-            foreach (HiveViewModel hive in hives)
+            // Recalculate forecasts over the hives as they are now; a hive refresh during the
+            // awaits replaces the manager's list.
+            foreach (HiveViewModel hive in hives.ToArray())
                 await GetForecastAndCreateModelAsync(hive);
         }
 
