@@ -104,7 +104,7 @@ public class ApiaryPagesTests : IPhotoPickerService
         }
         finally
         {
-            await ServerClientManager.Instance.ChangeApiKey(_fixture.ApiKey, true);
+            await AppFixture.SwitchAccount(_fixture.ApiKey);
             await Settled(() => true);
         }
     }

@@ -43,6 +43,26 @@ public sealed class AppFixture
         (await http.PostAsJsonAsync(path, json)).EnsureSuccessStatusCode();
     }
 
+    /// <summary>
+    /// Signs in with another key and waits for the hive list's reload, so no refresh outlives the test.
+    /// </summary>
+    public static async Task SwitchAccount(string key)
+    {
+        var refreshed = Refreshed();
+        await ServerClientManager.Instance.ChangeApiKey(key, true);
+        await refreshed;
+    }
+
+    // Completes when the hive list's next refresh ends.
+    public static Task Refreshed()
+    {
+        var done = new TaskCompletionSource();
+        EventHandler<System.ComponentModel.RefreshEventArgs> ended = null;
+        ended = (s, e) => { HiveManager.Instance.RefreshEnded -= ended; done.TrySetResult(); };
+        HiveManager.Instance.RefreshEnded += ended;
+        return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+
     public static async Task Until(Func<bool> condition)
     {
         for (var i = 0; i < 200 && !condition(); i++)

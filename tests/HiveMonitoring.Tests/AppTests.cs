@@ -67,7 +67,9 @@ public class AppTests
             Assert.Contains("The network connection was lost.", alerts);
             Assert.DoesNotContain(HiveManager.Instance.Hives, h => h.Id == 901);
 
+            var refreshed = AppFixture.Refreshed();
             Connectivity.NetworkAccess = NetworkAccess.Internet;
+            await refreshed;
             await AppFixture.Until(() => HiveManager.Instance.Hives.Any(h => h.Name == "Linden"));
             Assert.NotNull(HiveManager.Instance.SelectedHive);
         }
@@ -120,7 +122,7 @@ public class AppTests
         }
         finally
         {
-            await manager.ChangeApiKey(_fixture.ApiKey, true);
+            await AppFixture.SwitchAccount(_fixture.ApiKey);
         }
     }
 

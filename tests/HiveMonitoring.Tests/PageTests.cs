@@ -128,7 +128,7 @@ public class PageTests
         finally
         {
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
-            await SwitchAccount(_fixture.ApiKey);
+            await AppFixture.SwitchAccount(_fixture.ApiKey);
         }
     }
 
@@ -140,6 +140,8 @@ public class PageTests
         await _fixture.Device("/api/hives", new { id = 706, name = "Forecast" });
         await _fixture.Device("/api/hives/706/history", Enumerable.Range(0, 30).Select(h =>
             new { time = start.AddHours(h * 2 + 1).ToUnixTime(), tempOut = 15f + h % 12, humidityOut = 60f, weight = 20f }).ToArray());
+        await HiveManager.Instance.Refresh();
+        var discarded = HiveManager.Instance.Hives.Single(h => h.Id == 706);
         await HiveManager.Instance.Refresh();
         HiveManager.Instance.SelectedHive = HiveManager.Instance.Hives.Single(h => h.Id == 706);
         var temperature = new TemperaturePage();
@@ -158,8 +160,6 @@ public class PageTests
         Assert.Equal(5, days.Count);
         await AppFixture.Until(() => Texts(forecast).Any(t => t.Contains(days[0].TemperatureMax)));
         Assert.EndsWith(" °C", days[0].TemperatureMax);
-        var discarded = HiveManager.Instance.Hives.Single(h => h.Id == 706);
-        await HiveManager.Instance.Refresh();
         try
         {
             settings.FindByName<Picker>("WeightPicker").SelectedIndex = 1;
@@ -186,7 +186,7 @@ public class PageTests
         var key = Guid.NewGuid().ToString();
         await _fixture.Device("/api/hives", new { id = 708, name = "No weather" }, key);
         var page = new ForecastPage();
-        await SwitchAccount(key);
+        await AppFixture.SwitchAccount(key);
         try
         {
             page.SendAppearing();
@@ -194,7 +194,7 @@ public class PageTests
         }
         finally
         {
-            await SwitchAccount(_fixture.ApiKey);
+            await AppFixture.SwitchAccount(_fixture.ApiKey);
         }
     }
 
@@ -231,7 +231,7 @@ public class PageTests
         DependencyService.RegisterSingleton<IQrCodeScanner>(new Scanner(string.Format(link, key)));
         var alerts = new List<string>();
         MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => alerts.Add(a.Message));
-        var refreshed = accepted ? Refreshed() : null;
+        var refreshed = accepted ? AppFixture.Refreshed() : null;
         await Shell.Current.GoToAsync("//qr");
         MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
         if (!accepted)
@@ -241,34 +241,17 @@ public class PageTests
         }
         await refreshed;
         Assert.Equal("Scanned", HiveManager.Instance.Hives.Single().Name);
-        await SwitchAccount(_fixture.ApiKey);
+        await AppFixture.SwitchAccount(_fixture.ApiKey);
     }
 
     static async Task Pull(Element page)
     {
         var refresh = All<RefreshView>(page).Single();
         await AppFixture.Until(() => !refresh.IsRefreshing);
-        var refreshed = Refreshed();
+        var refreshed = AppFixture.Refreshed();
         refresh.IsRefreshing = true;
         await AppFixture.Until(() => !refresh.IsRefreshing);
         await refreshed;
-    }
-
-    static async Task SwitchAccount(string key)
-    {
-        var refreshed = Refreshed();
-        await ServerClientManager.Instance.ChangeApiKey(key, true);
-        await refreshed;
-    }
-
-    // Completes when the hive list's next refresh ends, so no refresh outlives the test.
-    static Task Refreshed()
-    {
-        var done = new TaskCompletionSource();
-        EventHandler<System.ComponentModel.RefreshEventArgs> ended = null;
-        ended = (s, e) => { HiveManager.Instance.RefreshEnded -= ended; done.TrySetResult(); };
-        HiveManager.Instance.RefreshEnded += ended;
-        return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
     static async Task<Frame> Card(Element page, string hive)
