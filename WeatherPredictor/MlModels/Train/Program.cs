@@ -1,6 +1,6 @@
 // Trains MlModels/<Property>Model.zip for each DayWeatherPrediction property on a small daily series
 // it generates itself (a seeded yearly temperature cycle with noise, humidity falling as it warms).
-// Run: dotnet run --project 007_WeatherPredictor/MlModels/Train -- 007_WeatherPredictor/MlModels
+// Run: dotnet run --project WeatherPredictor/MlModels/Train -- WeatherPredictor/MlModels
 using System;
 using System.IO;
 using System.Linq;
