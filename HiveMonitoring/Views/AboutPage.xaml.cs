@@ -19,14 +19,14 @@ namespace HiveMonitoring.Views
             BindingContext = this;
         }
 
-        ICommand cp;
+        ICommand _openUrl;
         public ICommand OpenUrl
         {
-            get { return cp; }
+            get { return _openUrl; }
             private set
             {
-                if (Equals(cp, value)) return;
-                cp = value;
+                if (Equals(_openUrl, value)) return;
+                _openUrl = value;
                 OnPropertyChanged(nameof(OpenUrl));
             }
         }
