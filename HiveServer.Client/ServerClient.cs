@@ -52,8 +52,7 @@ namespace HiveServer.Client
                 Error = HandleDeserializationError
             };
             converters.ForEach(c => settings.Converters.Add(c));
-            var result = JsonConvert.DeserializeObject<TResult>(responseContent, settings);
-            return result;
+            return JsonConvert.DeserializeObject<TResult>(responseContent, settings);
         }
 
         private void HandleDeserializationError(object sender, ErrorEventArgs errorArgs)

@@ -33,11 +33,9 @@ namespace HiveMonitoring.Controls
 				// ChangeIntervalCommand builds a new Command, so the two never match.
 				SetValue(SettingsIdentifierProperty, value);
 
-				var newCommand = ChangeIntervalCommand;
-				OnPropertyChanged("ChangeIntervalCommand", previousCommand, newCommand);
+				OnPropertyChanged("ChangeIntervalCommand", previousCommand, ChangeIntervalCommand);
 
-				var newValue = SettingsIdentifier;
-				OnPropertyChanged("SettingsIdentifier", previousValue, newValue);
+				OnPropertyChanged("SettingsIdentifier", previousValue, SettingsIdentifier);
 			}
 		}
 
@@ -55,8 +53,7 @@ namespace HiveMonitoring.Controls
 
 				var before = Start;
 				_start = value;
-				var after = Start;
-				OnPropertyChanged(nameof(Start), before, after);
+				OnPropertyChanged(nameof(Start), before, Start);
 			}
 		}
 
@@ -74,8 +71,7 @@ namespace HiveMonitoring.Controls
 
 				var before = End;
 				_end = value;
-				var after = End;
-				OnPropertyChanged(nameof(End), before, after);
+				OnPropertyChanged(nameof(End), before, End);
 			}
 		}
 

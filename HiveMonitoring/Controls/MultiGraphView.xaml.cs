@@ -177,14 +177,12 @@ namespace HiveMonitoring.Controls
             {
                 // Every line's attribute is requested, including hidden ones, so toggling Display
                 // needs no reload.
-                var plot = await this._graphStorageService.GetPlotDataAsync(
+                this.PlotData = await this._graphStorageService.GetPlotDataAsync(
                     this._hiveManager.SelectedHive.Id,
                     this.Lines.Select(l => l.Attribute).ToArray(),
                     fromDate,
                     DateTime.Now.ToUnixTime(),
                     force);
-
-                this.PlotData = plot;
             }
             catch (Exception ex)
             {

@@ -123,14 +123,12 @@ namespace HiveMonitoring.Services
                 {
                     if (point.Value.AttributeValues.TryGetValue(GraphAttribute.HumidityOut, out var humidty))
                     {
-                        float humidityFloat = (float)humidty;
-                        leHumidity.Add(humidityFloat);
+                        leHumidity.Add((float)humidty);
                     }
 
                     if (point.Value.AttributeValues.TryGetValue(GraphAttribute.TemperatureOut, out var temperature))
                     {
-                        float temperatureFloat = (float)temperature;
-                        leTemp.Add(temperatureFloat);
+                        leTemp.Add((float)temperature);
                     }
                 }
 
@@ -148,10 +146,10 @@ namespace HiveMonitoring.Services
                             Date = DateTimeOffset.FromUnixTimeMilliseconds(toNextDay - 24 * 60 * 60 * 1000).Date,
                             TemperatureMax = leTemp.Max(),
                             TemperatureMin = leTemp.Min(),
-                            TemperatureMean = leTemp.Sum() / (float)leTemp.Count,
+                            TemperatureMean = leTemp.Sum() / leTemp.Count,
                             HumidityMax = leHumidity.Max(),
                             HumidityMin = leHumidity.Min(),
-                            HumidityMean = leHumidity.Sum() / (float)leHumidity.Count
+                            HumidityMean = leHumidity.Sum() / leHumidity.Count
                         };
 
                         dayForecasts.Add(dayWeather);

@@ -178,7 +178,7 @@ namespace HiveServer.Client.Converters
 					                       // Scalars are read as float and boxed, so consumers
 					                       // must cast each dictionary value to float or int[] by
 					                       // attribute.
-					                       return new KeyValuePair<GraphAttribute, object>(attr, (object) prop.Value.Value<float>());
+					                       return new KeyValuePair<GraphAttribute, object>(attr, prop.Value.Value<float>());
 				                       })
 				                       .ToDictionary(kv => kv.Key, kv => kv.Value)
 			};

@@ -162,7 +162,7 @@ public class DroidTests : IClassFixture<DroidFixture>
         var button = ((IElementController)new EditOrCreateApiary(apiary)).Descendants().OfType<ImagePickerButton>().Single();
         var image = (ImageButton)((IElementController)button).Descendants().Single(e => e is ImageButton);
 
-        ((IButtonController)image).SendClicked();
+        image.SendClicked();
         Assert.False(image.IsEnabled);
         await Until(async () => image.IsEnabled);
 
