@@ -134,19 +134,20 @@ public class DroidTests : IClassFixture<DroidFixture>
             File.WriteAllBytes(picture, image.Encode(SKEncodedImageFormat.Png, 100).ToArray());
         Environment.SetEnvironmentVariable("HIVE_CAMERA_PICTURE", picture);
         var alerts = new List<string>();
+        using var db = new SQLiteConnection(Path.Combine(LocalData, "HiveMonitoring.db3"));
         MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => alerts.Add(a.Message));
         try
         {
             Launch();
             await Shell.Current.GoToAsync("//qr");
-            await Until(async () => Shell.Current.CurrentPage is StatusPage);
+            // Back on the status page once the scan is handled: signed in, or told the code is bad.
+            await Until(async () => Shell.Current.CurrentPage is StatusPage && (signsIn ? db.Find<KeyValueModel>(1).Value == key : alerts.Any()));
         }
         finally
         {
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
         }
 
-        using var db = new SQLiteConnection(Path.Combine(LocalData, "HiveMonitoring.db3"));
         Assert.Equal(signsIn ? key : before, db.Find<KeyValueModel>(1).Value);
         Assert.Equal(signsIn ? new string[0] : new[] { "msgBadApiKey".Translate() }, alerts);
     }
