@@ -63,10 +63,15 @@ public sealed class AppFixture
         return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
+    // Passes once the condition has been seen to hold; a later pass of a refresh may change it again.
     public static async Task Until(Func<bool> condition)
     {
-        for (var i = 0; i < 200 && !condition(); i++)
+        for (var i = 0; i < 200; i++)
+        {
+            if (condition())
+                return;
             await Task.Delay(50);
+        }
         Assert.True(condition());
     }
 
